@@ -7,6 +7,7 @@ using System.Runtime.Serialization.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
+using Serilog;
 using FENRAVO.Common.Apps.Properties;
 using FENRAVO.Common.APIService;
 using FENRAVO.Common.DataStructure;

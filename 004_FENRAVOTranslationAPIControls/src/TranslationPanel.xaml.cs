@@ -72,7 +72,7 @@ namespace FENRAVO.TranslationAPI.Controls
             RenderOptions.SetEdgeMode(this.mSrcRichTextBox, EdgeMode.Aliased);
             RenderOptions.SetEdgeMode(this.mTgtRichTextBox, EdgeMode.Aliased);
             // PasteHandler restricts pasting to plain text.
-            DataObject.AddPastingHandler(this.mSrcRichTextBox, this.PasteHandler);
+            DataObject.AddPastingHandler(this.mSrcRichTextBox, PasteHandler);
             this.mSrcRichTextBox.Focus();
             this.SrcAnnotatedText = new AnnotatedText();
             this.TgtAnnotatedText = new AnnotatedText();

@@ -27,22 +27,22 @@ namespace FENRAVO.TranslationAPI.Controls.Helpers
 			return new TextRange(@this.ContentStart, @this.ContentEnd).Text;
 		}
 
-		public static void SetTranslationState(DependencyObject element, BlockState value)
+		public static void SetTranslationState(this DependencyObject element, BlockState value)
 		{
 			element.SetValue(TranslationStateProperty, value);
 		}
 
-		public static BlockState GetTranslationState(DependencyObject element)
+		public static BlockState GetTranslationState(this DependencyObject element)
 		{
 			return (BlockState)element.GetValue(TranslationStateProperty);
 		}
 
-		public static void SetInsertAfterId(DependencyObject element, string value)
+		public static void SetInsertAfterId(this DependencyObject element, string value)
 		{
 			element.SetValue(InsertAfterIdProperty, value);
 		}
 
-		public static string GetInsertAfterId(DependencyObject element)
+		public static string GetInsertAfterId(this DependencyObject element)
 		{
 			return (string)element.GetValue(InsertAfterIdProperty);
 		}

@@ -9,7 +9,7 @@ namespace FENRAVO.TranslationAPI.Controls.Helpers
 		/// Returns the first descendant of type T, searching depth-first; when childName is set,
 		/// the element's Name must also match. Returns null when nothing matches.
 		/// </summary>
-		public static T FindChild<T>(DependencyObject parent, string childName)
+		public static T FindChild<T>(this DependencyObject parent, string childName)
 		   where T : DependencyObject
 		{
 			// Confirm parent is valid.

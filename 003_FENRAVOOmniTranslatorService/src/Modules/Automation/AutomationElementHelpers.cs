@@ -27,7 +27,7 @@ namespace FENRAVO.OmniTranslator.Service.Modules.Automation
             var children = new List<IUIAutomationElement>();
             try
             {
-                var elements = root.FindAll(TreeScope.TreeScope_Children, condition);
+                var elements = root.FindAll(UIAutomationClient.TreeScope.TreeScope_Children, condition);
                 for (int i = 0; i < elements.Length; i++)
                 {
                     children.Add(elements.GetElement(i));
