@@ -1,0 +1,136 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Text.RegularExpressions;
+using System.Threading;
+using FENRAVO.Common.Apps;
+using FENRAVO.Common.Hooks.Events;
+using FENRAVO.Common.Hooks.Modules.Keyboard.Shortcut;
+using FENRAVO.Common.Hooks.Modules.Mouse.Stop;
+using FENRAVO.OmniTranslator.Service;
+using FENRAVO.OmniTranslator.Service.Modules;
+using UIAutomationClient;
+using Xunit;
+
+namespace FENRAVO.Tests
+{
+    public class OmniTranslatorServiceTests
+    {
+        private class Element : IUIAutomationElement
+        {
+            public string CurrentName { get; set; }
+            public string CurrentHelpText { get; set; }
+            public int CurrentProcessId => Environment.ProcessId;
+            public int CurrentControlType => 50004;
+            public string CurrentProviderDescription => null;
+            public tagRECT CurrentBoundingRectangle => default;
+            public object GetCurrentPattern(int patternId) => null;
+            public int[] GetRuntimeId() => null;
+            public IUIAutomationElementArray FindAll(TreeScope scope, IUIAutomationCondition condition) => null;
+        }
+
+        [Fact]
+        public void AutomationRulesOfTheElementsProcessDecideTheDisplayMode()
+        {
+            string thisProcess = Regex.Escape(Process.GetCurrentProcess().ProcessName);
+            string otherProcessRules = "{'ProcessName':'^no such process$','InternalRules':[{'MapFieldName':'','ApplyMode':'None'}]}";
+            var rules = AutomationRulesManager.Instance;
+
+            rules.Init("[" + otherProcessRules + ",{'ProcessName':'" + thisProcess + "','InternalRules':[" +
+                       "{'MapFieldName':'Name','IfRegexMatch':'(','ApplyMode':'OCR'}," +
+                       "{'MapFieldName':'Name','IfRegexMatch':'^Save','ApplyMode':'UiAutomation'}," +
+                       "{'MapFieldName':'HelpText','IfRegexMatch':'scan','ApplyMode':'OCR'}," +
+                       "{'MapFieldName':'','ApplyMode':'UiAutomationAndOCR'}]}]");
+            // The invalid pattern "(" is skipped, the next rule decides.
+            Assert.Equal(AutomationDisplayMode.UiAutomation, rules.GetAutomationDisplayMode(new Element { CurrentName = "Save as" }));
+            Assert.Equal(AutomationDisplayMode.OCR, rules.GetAutomationDisplayMode(new Element { CurrentName = "Open", CurrentHelpText = "scanned page" }));
+            Assert.Equal(AutomationDisplayMode.UiAutomationAndOCR, rules.GetAutomationDisplayMode(new Element { CurrentName = "Open" }));
+
+            // Rules of another process only: no rule applies.
+            rules.Init("[" + otherProcessRules + "]");
+            Assert.Equal(AutomationDisplayMode.OCRIfUiAutomationIsEmpty, rules.GetAutomationDisplayMode(new Element { CurrentName = "Save as" }));
+        }
+
+        [Fact]
+        public void HotKeyTextIsParsedAndRaisedOncePerPressOfExactlyThatCombination()
+        {
+            const int Shift = 0x10000, Control = 0x20000, Alt = 0x40000;
+            var hotKey = new KeyboardHotKeyModule("Ctrl+Alt+O");
+            int pressed = 0;
+            hotKey.HotKeyPressed += (sender, args) => pressed++;
+
+            hotKey.OnKey('O' | Control | Alt, true);
+            hotKey.OnKey('O' | Control | Alt, true); // held key repeating
+            Assert.Equal(1, pressed);
+            hotKey.OnKey('O' | Control | Alt, false);
+            hotKey.OnKey('O' | Control, true);
+            hotKey.OnKey('O' | Control | Alt | Shift, true);
+            hotKey.OnKey('P' | Control | Alt, true);
+            Assert.Equal(1, pressed);
+            hotKey.OnKey('O' | Control | Alt, true);
+            Assert.Equal(2, pressed);
+
+            var lowerCase = new KeyboardHotKeyModule(" shift + 7 ");
+            lowerCase.HotKeyPressed += (sender, args) => pressed++;
+            lowerCase.OnKey('7' | Shift, true);
+            Assert.Equal(3, pressed);
+
+            var twoKeys = new KeyboardHotKeyModule("Ctrl+A+B");
+            twoKeys.HotKeyPressed += (sender, args) => pressed++;
+            twoKeys.OnKey('B' | Control, true);
+            twoKeys.OnKey('A' | Control, true);
+            Assert.Equal(3, pressed);
+        }
+
+        [Fact]
+        public void MouseStopIsRaisedAfterARestNotWhileMoving()
+        {
+            var module = new MouseStopModule();
+            var stops = new List<MouseStopEventArgs>();
+            module.MouseStopped += (sender, args) => { lock (stops) stops.Add(args); };
+
+            for (int i = 1; i <= 8; i++)
+            {
+                module.OnMouseMove(new Point(i, 10 * i));
+                Thread.Sleep(MouseStopModule.RestDelayInMilliseconds / 4);
+            }
+            lock (stops) Assert.Empty(stops);
+
+            Thread.Sleep(MouseStopModule.RestDelayInMilliseconds * 3);
+            lock (stops)
+            {
+                var stop = Assert.Single(stops);
+                Assert.Equal(new Point(8, 80), stop.Position);
+                Assert.Equal(8, stop.LastPositions.Length);
+                Assert.Equal(new Point(1, 10), stop.LastPositions[7]);
+            }
+        }
+
+        [Fact]
+        public void OcrToolPathIsResolvedAndAvailableOnlyWhenTheFileExists()
+        {
+            var behavior = new DesktopBehavior("en", "tests") { CurrentSettings = new CommonSettings() };
+            Assert.Equal(string.Empty, behavior.OCRToolCompleteFileName);
+            Assert.False(behavior.OCRAvailable);
+
+            string tool = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".ocr.exe");
+            File.WriteAllText(tool, "");
+            try
+            {
+                behavior.CurrentSettings.OmniTranslator.OCR = new OCRSettings { ToolCompleteFileName = tool };
+                Assert.Equal(tool, behavior.OCRToolCompleteFileName);
+                Assert.True(behavior.OCRAvailable);
+
+                behavior.CurrentSettings.OmniTranslator.OCR.ToolCompleteFileName = Path.Combine("ocr", "tool.exe");
+                Assert.Equal(Path.GetFullPath(Path.Combine(RegisteredApps.InstallationPath, "ocr", "tool.exe")), behavior.OCRToolCompleteFileName);
+                Assert.False(behavior.OCRAvailable);
+            }
+            finally
+            {
+                File.Delete(tool);
+            }
+        }
+    }
+}
