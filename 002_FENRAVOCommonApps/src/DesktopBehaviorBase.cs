@@ -474,6 +474,38 @@ namespace FENRAVO.Common.Apps
         {
             StatusChanged?.Invoke(this, status);
         }
+
+        /// <summary>
+        /// Connects both wrappers to the default server, reads its languages and formats, then
+        /// restores the stored TranslationOptions; StatusChanged tells the outcome. Settings must be
+        /// loaded first.
+        /// </summary>
+        public async Task InitializeAsync(CancellationToken ct = default(CancellationToken))
+        {
+            var serverSettings = CurrentSettings.GetDefaultServerSettings();
+            if (serverSettings == null)
+            {
+                RaiseStatusChanged(Status.FromErrorMessage(Resources.You_must_first_select_a_default_server));
+                return;
+            }
+
+            try
+            {
+                var translationAPIService = new TranslationAPIServiceEx(serverSettings);
+                mTranslationAPIWrapper.TranslationAPIService = translationAPIService;
+                mLookupAPIWrapper.TranslationAPIService = translationAPIService;
+                mLookupAPIWrapper.LookupAPIService = new LookupAPIService(serverSettings);
+                SupportedLanguages = await mTranslationAPIWrapper.GetPropertiesAsync(ct, ProfilesSort.NoSort);
+                await mTranslationAPIWrapper.GetSupportedFormatsAsync(ct);
+                TranslationOptions = CurrentSettings.TranslationOptions;
+                RaiseStatusChanged(Status.Ok);
+            }
+            catch (Exception exception)
+            {
+                Logger.Error(exception, "Unable to initialize with server {Server}", serverSettings.Url);
+                RaiseStatusChanged(Status.FromException(exception));
+            }
+        }
         #endregion
 
         #region SupportedLanguages

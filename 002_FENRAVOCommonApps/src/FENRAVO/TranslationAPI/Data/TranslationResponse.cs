@@ -1,0 +1,9 @@
+namespace FENRAVO.TranslationAPI.Data
+{
+    public class TranslationResponse
+    {
+        public string Text { get; set; }
+
+        public string DetectedLanguage { get; set; }
+    }
+}
