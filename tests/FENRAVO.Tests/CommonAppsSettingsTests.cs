@@ -25,8 +25,8 @@ namespace FENRAVO.Tests
         public CommonAppsSettingsTests()
         {
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", sUserRoot);
-            if (Directory.Exists(sUserRoot))
-                Directory.Delete(sUserRoot, true);
+            // GetFolderPath answers "" for a folder that does not exist.
+            Directory.CreateDirectory(sUserRoot);
             mMachineFile = Path.Combine(SettingsPath.GetMachineProductSettingsPath(), "FENRAVO.8.Translator.Machine.settings");
             mUserFile = Path.Combine(SettingsPath.GetUserLocalProductSettingsPath(), "FENRAVO.8.Translator.User.settings");
             Directory.CreateDirectory(Path.GetDirectoryName(mMachineFile));
