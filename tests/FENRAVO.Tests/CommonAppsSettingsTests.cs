@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using FENRAVO.Common.Apps;
+using FENRAVO.TranslationAPI;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using LogEventLevel = FENRAVO.SerilogAbstraction.LogEventLevel;
@@ -73,6 +74,7 @@ namespace FENRAVO.Tests
             behavior.LoadSettings();
             behavior.CurrentSettings.UILanguage = "de";
             behavior.CurrentSettings.LogLevel = LogEventLevel.Debug;
+            behavior.TranslationOptions = new TranslationOptions("en", "fr", "p1");
 
             Assert.True(behavior.SaveSettings());
             var user = JObject.Parse(File.ReadAllText(mUserFile));
@@ -82,6 +84,10 @@ namespace FENRAVO.Tests
             Assert.Null(user["DefaultServerName"]);
             Assert.Null(user["HelpRootUrl"]);
             Assert.False(behavior.SaveSettings());
+
+            var reloaded = NewBehavior();
+            reloaded.LoadSettings();
+            Assert.Equal(behavior.TranslationOptions, reloaded.CurrentSettings.TranslationOptions);
         }
 
         [Fact]
