@@ -11,6 +11,7 @@ using FENRAVO.Common;
 using FENRAVO.Common.Apps;
 using FENRAVO.Common.Apps.TokenExpansionHelpers;
 using FENRAVO.HistoryManagement;
+using FENRAVO.TranslationAPI;
 using Microsoft.Data.Sqlite;
 using Xunit;
 using static FENRAVO.Common.LCSDiff;
@@ -68,6 +69,26 @@ namespace FENRAVO.Tests
             Assert.Equal("Equal4 Delete1 Add1 Equal6 Add1", Runs(1));
             // Common runs shorter than the minimum count as changed.
             Assert.Equal("Delete11 Add12", Runs(7));
+        }
+
+        [Fact]
+        public void SupportedTranslationFormatNeedsTheServerToTranslateIt()
+        {
+            var behavior = new DesktopBehaviorBase<CommonSettings>("en", "tests");
+            var capability = new TranslationFormatCapability { Format = "text/plain", Extensions = new[] { ".text" } };
+            behavior.CurrentSettings = new CommonSettings
+            {
+                DefaultServerName = "main",
+                Servers = new Dictionary<string, ServerSettings>
+                {
+                    ["main"] = new ServerSettings { TranslationFormatCapabilities = new[] { capability } }
+                },
+            };
+
+            // .TXT through the default known formats, .text through the server's own extensions.
+            Assert.Equal("text/plain", behavior.GetSupportedTranslationFormat(".TXT").Format);
+            Assert.Equal("text/plain", behavior.GetSupportedTranslationFormat(".text").Format);
+            Assert.Null(behavior.GetSupportedTranslationFormat(".docx"));
         }
 
         [Fact]
