@@ -35,7 +35,6 @@ namespace FENRAVO.WpfApp.Common
             };
             mRing.SetBinding(Shape.StrokeProperty, new System.Windows.Data.Binding("Foreground") { Source = this });
             AddVisualChild(mRing);
-            AddLogicalChild(mRing);
         }
 
         public bool IsActive
