@@ -5,29 +5,30 @@ using Xunit;
 namespace FENRAVO.Tests
 {
     /// <summary>
-    /// Tests that write the product's settings files run one at a time in this collection. An app
-    /// gets its machine settings by importing an override file, then loads them; the user file is
-    /// removed first so that only the given machine settings count.
+    /// Tests that write the product's settings files run one at a time in this collection.
+    /// LoadBehavior starts an app as it starts: it imports an override file as machine settings
+    /// and loads them, with no user file, then removes the machine file it wrote.
     /// </summary>
     [CollectionDefinition(Collection, DisableParallelization = true)]
     public class SettingsFiles
     {
         public const string Collection = "Settings files";
 
-        public static DesktopBehaviorBase<SettingsBase> LoadBehavior(string machineSettingsJson)
+        public static DesktopBehaviorBase<CommonSettings> LoadBehavior(string machineSettingsJson)
         {
             var directory = Directory.CreateTempSubdirectory().FullName;
             File.WriteAllText(Path.Combine(directory, ".override.FENRAVO.8.Translator.Machine.settings"), machineSettingsJson);
-            var userSettings = Path.Combine(SettingsPath.GetUserLocalProductSettingsPath(), "FENRAVO.8.Translator.User.settings");
-            if (File.Exists(userSettings))
+            var userFile = Path.Combine(SettingsPath.GetUserLocalProductSettingsPath(), "FENRAVO.8.Translator.User.settings");
+            if (File.Exists(userFile))
             {
-                File.Delete(userSettings);
+                File.Delete(userFile);
             }
 
-            var behavior = new DesktopBehaviorBase<SettingsBase>("en", "FENRAVO.Tests");
+            var behavior = new DesktopBehaviorBase<CommonSettings>("en", "tests");
             Assert.True(behavior.ImportMachineSettings(directory));
             Assert.True(behavior.LoadSettings());
             Directory.Delete(directory, true);
+            File.Delete(Path.Combine(SettingsPath.GetMachineProductSettingsPath(), "FENRAVO.8.Translator.Machine.settings"));
             return behavior;
         }
     }

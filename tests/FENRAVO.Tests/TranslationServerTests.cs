@@ -32,7 +32,7 @@ namespace FENRAVO.Tests
             public void Report(T value) => Reports.Add(value);
         }
 
-        private async Task<DesktopBehaviorBase<SettingsBase>> StartAsync(string url, string source = "en", string target = "fr")
+        private async Task<DesktopBehaviorBase<CommonSettings>> StartAsync(string url, string source = "en", string target = "fr")
         {
             var behavior = SettingsFiles.LoadBehavior(
                 $"{{\"Servers\":{{\"Stand-in\":{{\"Url\":\"{url}\"}}}},\"DefaultServerName\":\"Stand-in\"," +
@@ -139,7 +139,7 @@ namespace FENRAVO.Tests
         [Fact]
         public async Task TestParametersReturnsTheServerVersionAndPairs()
         {
-            var properties = await DesktopBehaviorBase<SettingsBase>.TestParameters(
+            var properties = await DesktopBehaviorBase<CommonSettings>.TestParameters(
                 new ServerSettings { Url = mServer.Url }, CancellationToken.None);
 
             Assert.Equal("1.0.0", properties.Version);
