@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using FENRAVO.Common.Apps;
 using Xunit;
@@ -7,7 +8,7 @@ namespace FENRAVO.Tests
     /// <summary>
     /// Tests that write the product's settings files run one at a time in this collection.
     /// LoadBehavior starts an app as it starts: it imports an override file as machine settings
-    /// and loads them, with no user file, then removes the machine file it wrote.
+    /// and loads them, with a fresh $XDG_DATA_HOME holding no user file, then removes what it wrote.
     /// </summary>
     [CollectionDefinition(Collection, DisableParallelization = true)]
     public class SettingsFiles
@@ -17,12 +18,8 @@ namespace FENRAVO.Tests
         public static DesktopBehaviorBase<CommonSettings> LoadBehavior(string machineSettingsJson)
         {
             var directory = Directory.CreateTempSubdirectory().FullName;
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", directory);
             File.WriteAllText(Path.Combine(directory, ".override.FENRAVO.8.Translator.Machine.settings"), machineSettingsJson);
-            var userFile = Path.Combine(SettingsPath.GetUserLocalProductSettingsPath(), "FENRAVO.8.Translator.User.settings");
-            if (File.Exists(userFile))
-            {
-                File.Delete(userFile);
-            }
 
             var behavior = new DesktopBehaviorBase<CommonSettings>("en", "tests");
             Assert.True(behavior.ImportMachineSettings(directory));
