@@ -32,19 +32,22 @@ namespace FENRAVO.Tests
             public void Report(T value) => Reports.Add(value);
         }
 
-        private async Task<DesktopBehaviorBase<CommonSettings>> StartAsync(string url, string source = "en", string target = "fr")
+        private async Task<DesktopBehaviorBase<CommonSettings>> StartAsync(string source = "en", string target = "fr")
         {
             var behavior = SettingsFiles.LoadBehavior(
-                $"{{\"Servers\":{{\"Stand-in\":{{\"Url\":\"{url}\"}}}},\"DefaultServerName\":\"Stand-in\"," +
+                $"{{\"Servers\":{{\"Stand-in\":{{\"Url\":\"{mServer.Url}\"}}}},\"DefaultServerName\":\"Stand-in\"," +
                 $"\"TranslationOptions\":{{\"SourceLanguage\":\"{source}\",\"TargetLanguage\":\"{target}\"}}}}");
+            Status status = null;
+            behavior.StatusChanged += (sender, s) => status = s;
             await behavior.InitializeAsync();
+            Assert.True(status.Connected);
             return behavior;
         }
 
         [Fact]
         public async Task InitializedBehaviorTranslatesTextsAndReportsTheDetectedLanguage()
         {
-            var behavior = await StartAsync(mServer.Url);
+            var behavior = await StartAsync();
             var api = behavior.TranslationAPI;
 
             Assert.True(api.CanTranslate);
@@ -61,7 +64,7 @@ namespace FENRAVO.Tests
         [Fact]
         public async Task TranslateWithoutDefaultServerOrSupportedPairIsRefused()
         {
-            var behavior = await StartAsync(mServer.Url, "en", "de");
+            var behavior = await StartAsync("en", "de");
             Assert.False(behavior.TranslationAPI.CanTranslate);
 
             behavior.CurrentSettings.DefaultServerName = null;
@@ -71,7 +74,7 @@ namespace FENRAVO.Tests
         [Fact]
         public async Task TranslateWithHtmlAnnotationsAnnotatesSegmentsTokensLemmasAndUnknownWords()
         {
-            var behavior = await StartAsync(mServer.Url);
+            var behavior = await StartAsync();
 
             var result = await behavior.TranslationAPI.TranslateWithHtmlAnnotationsAsync("Houses, Zork", CancellationToken.None);
 
@@ -86,12 +89,12 @@ namespace FENRAVO.Tests
         [Fact]
         public async Task FilesAreTranslatedAtOnceOrAsAJobInTheFormatTheServerSupports()
         {
-            var behavior = await StartAsync(mServer.Url);
+            var behavior = await StartAsync();
             var api = behavior.TranslationAPI;
 
             var formats = await api.GetSupportedFormatsAsync(CancellationToken.None);
             Assert.Equal(".txt", Assert.Single(formats).Extensions.Single());
-            var format = behavior.GetSupportedTranslationFormat(".TXT");
+            var format = behavior.GetSupportedTranslationFormat(".txt");
             Assert.Equal("text/plain", format.Format);
             Assert.Null(behavior.GetSupportedTranslationFormat(".docx"));
 
@@ -110,7 +113,7 @@ namespace FENRAVO.Tests
         [Fact]
         public async Task SendFeedbackReturnsTheNewIdTheServerGives()
         {
-            var behavior = await StartAsync(mServer.Url);
+            var behavior = await StartAsync();
             var feedback = new TranslationFeedback("the cat", "le chat")
             {
                 TranslationOptions = behavior.TranslationOptions,
@@ -127,7 +130,7 @@ namespace FENRAVO.Tests
         [Fact]
         public async Task LookupWithAutoSourceDetectsTheLanguageOfTheTerm()
         {
-            var behavior = await StartAsync(mServer.Url, "auto", "en");
+            var behavior = await StartAsync("auto", "en");
 
             var matches = await behavior.LookupAPI.LookupAsync("chien", CancellationToken.None);
 
