@@ -5,12 +5,16 @@ using System.Drawing;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Threading.Tasks;
 using FENRAVO.Common.Apps;
 using FENRAVO.Common.Hooks.Events;
 using FENRAVO.Common.Hooks.Modules.Keyboard.Shortcut;
 using FENRAVO.Common.Hooks.Modules.Mouse.Stop;
 using FENRAVO.OmniTranslator.Service;
 using FENRAVO.OmniTranslator.Service.Modules;
+using FENRAVO.OmniTranslator.Service.ViewModel;
+using FENRAVO.TranslationAPI;
+using Newtonsoft.Json;
 using UIAutomationClient;
 using Xunit;
 
@@ -35,14 +39,14 @@ namespace FENRAVO.Tests
         public void AutomationRulesOfTheElementsProcessDecideTheDisplayMode()
         {
             string thisProcess = Regex.Escape(Process.GetCurrentProcess().ProcessName);
-            string otherProcessRules = "{'ProcessName':'^no such process$','InternalRules':[{'MapFieldName':'','ApplyMode':'None'}]}";
+            string otherProcessRules = "{'ProcessName':'^no such process$','InternalRules':[{'MapFieldName':'','IfRegexMatch':'','ApplyMode':'None'}]}";
             var rules = AutomationRulesManager.Instance;
 
             rules.Init("[" + otherProcessRules + ",{'ProcessName':'" + thisProcess + "','InternalRules':[" +
                        "{'MapFieldName':'Name','IfRegexMatch':'(','ApplyMode':'OCR'}," +
                        "{'MapFieldName':'Name','IfRegexMatch':'^Save','ApplyMode':'UiAutomation'}," +
                        "{'MapFieldName':'HelpText','IfRegexMatch':'scan','ApplyMode':'OCR'}," +
-                       "{'MapFieldName':'','ApplyMode':'UiAutomationAndOCR'}]}]");
+                       "{'MapFieldName':'','IfRegexMatch':'','ApplyMode':'UiAutomationAndOCR'}]}]");
             // The invalid pattern "(" is skipped, the next rule decides.
             Assert.Equal(AutomationDisplayMode.UiAutomation, rules.GetAutomationDisplayMode(new Element { CurrentName = "Save as" }));
             Assert.Equal(AutomationDisplayMode.OCR, rules.GetAutomationDisplayMode(new Element { CurrentName = "Open", CurrentHelpText = "scanned page" }));
@@ -131,6 +135,52 @@ namespace FENRAVO.Tests
             {
                 File.Delete(tool);
             }
+        }
+    }
+
+    public class MainViewModelTests : IClassFixture<TranslationServerFixture>
+    {
+        private readonly TranslationServerFixture mServer;
+
+        public MainViewModelTests(TranslationServerFixture server)
+        {
+            mServer = server;
+        }
+
+        [Fact]
+        public async Task ShippedSettingsAndExtractedTextsReachTranslatedTextsThroughTheServer()
+        {
+            var settings = JsonConvert.DeserializeObject<CommonSettings>(
+                File.ReadAllText(Path.Combine(AppContext.BaseDirectory, ".override.FENRAVO.8.Translator.Machine.settings")));
+            Assert.Equal("http://127.0.0.1:5080/", settings.GetDefaultServerSettings().Url);
+            Assert.Equal("Ctrl+Alt+O", settings.OmniTranslator.OpenOmniTranslatorHotKey);
+            Assert.Null(settings.OmniTranslator.OCR);
+
+            settings.GetDefaultServerSettings().Url = mServer.Url;
+            var behavior = new DesktopBehavior("en", "tests") { CurrentSettings = settings };
+            await behavior.InitializeAsync();
+            var vm = new MainViewModel(null, new MouseStopModule(), behavior, Path.GetTempPath());
+            int detected = 0;
+            var changed = new List<string>();
+            vm.Detected += (sender, args) => detected++;
+            vm.PropertyChanged += (sender, args) => changed.Add(args.PropertyName);
+
+            await vm.ShowAndTranslateAsync(new[] { "Hello my friend", "house" }, CancellationToken.None);
+            Assert.Equal("Hello my friend" + Environment.NewLine + Environment.NewLine + "house", vm.OriginalText);
+            Assert.Equal(new[] { "Bonjour mon ami", "maison" }, vm.TranslatedTexts);
+            Assert.Equal(1, detected);
+            Assert.Contains(nameof(MainViewModel.OriginalText), changed);
+            Assert.Contains(nameof(MainViewModel.TranslatedTexts), changed);
+
+            await vm.ShowAndTranslateAsync(new string[0], CancellationToken.None);
+            Assert.Equal("No data detected", vm.OriginalText);
+            Assert.Empty(vm.TranslatedTexts);
+            Assert.Equal(1, detected);
+
+            // A refused translation shows the server's message in place of the translations.
+            behavior.TranslationOptions = new TranslationOptions("en", "de");
+            await vm.ShowAndTranslateAsync(new[] { "house" }, CancellationToken.None);
+            Assert.Equal(new[] { "Unsupported language pair en-de" }, vm.TranslatedTexts);
         }
     }
 }
