@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using FENRAVO.SerilogAbstraction;
 
 namespace FENRAVO.Common.Hooks
 {
@@ -37,7 +38,7 @@ namespace FENRAVO.Common.Hooks
             IntPtr handle = SetWindowsHookEx(idHook, proc, GetModuleHandle(null), 0);
             if (handle == IntPtr.Zero)
             {
-                SerilogAbstraction.Logger.Error("SetWindowsHookEx {idHook} failed with error {error}", idHook, Marshal.GetLastWin32Error());
+                Logger.Error("SetWindowsHookEx {idHook} failed with error {error}", idHook, Marshal.GetLastWin32Error());
             }
             return handle;
         }
