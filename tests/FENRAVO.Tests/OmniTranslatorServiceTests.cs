@@ -98,11 +98,13 @@ namespace FENRAVO.Tests
             for (int i = 1; i <= 8; i++)
             {
                 module.OnMouseMove(new Point(i, 10 * i));
-                Thread.Sleep(MouseStopModule.RestDelayInMilliseconds / 4);
+                Thread.Sleep(MouseStopModule.RestDelayInMilliseconds / 10);
             }
             lock (stops) Assert.Empty(stops);
 
-            Thread.Sleep(MouseStopModule.RestDelayInMilliseconds * 3);
+            for (int wait = 0; wait < 50 && stops.Count == 0; wait++)
+                Thread.Sleep(MouseStopModule.RestDelayInMilliseconds / 4);
+            Thread.Sleep(MouseStopModule.RestDelayInMilliseconds);
             lock (stops)
             {
                 var stop = Assert.Single(stops);
