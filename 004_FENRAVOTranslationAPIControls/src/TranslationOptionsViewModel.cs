@@ -194,7 +194,7 @@ namespace FENRAVO.TranslationAPI.Controls
 
       private LanguagePairWithProfiles GetPair(string source, string target)
       {
-         return mLanguagePairs.FirstOrDefault(p => p.Source == source && p.Target == target);
+         return mLanguagePairs.GetCompatiblePair(source, target);
       }
 
       /// <summary>

@@ -11,13 +11,8 @@ namespace FENRAVO.Common
         public static string BasicFormat(string json)
         {
             using (var reader = new JsonTextReader(new StringReader(json)) { DateParseHandling = DateParseHandling.None, FloatParseHandling = FloatParseHandling.Decimal })
-            using (var stringWriter = new StringWriter())
             {
-                using (var writer = new JsonTextWriter(stringWriter) { Formatting = Formatting.Indented })
-                {
-                    writer.WriteToken(reader);
-                }
-                return stringWriter.ToString();
+                return JSON.Net.JSON.Serialize(writer => writer.WriteToken(reader));
             }
         }
     }

@@ -12,9 +12,7 @@ namespace FENRAVO.Common
 
         public static string SerializeObject(object obj)
         {
-            var writer = new StringWriter();
-            sSerializer.Serialize(writer, obj);
-            return writer.ToString();
+            return JSON.Net.JSON.ToJSON(obj, false);
         }
 
         public static T DeserializeObject<T>(string json)
