@@ -45,9 +45,9 @@ app.MapPost("/api/translate", (TranslateRequest r) =>
     foreach (var text in r.Texts ?? new string[0])
     {
         var source = words.SourceOf(r.Source, r.Target, text);
-        if (!words.Supports(r.Source, source, r.Target))
+        if (RefusedPair(r.Source, source, r.Target) is IResult refused)
         {
-            return Error(400, $"Unsupported language pair {source}-{r.Target}");
+            return refused;
         }
         results.Add(new { Text = words.Translate(text, source, r.Target), DetectedLanguage = source });
     }
@@ -57,9 +57,9 @@ app.MapPost("/api/translate", (TranslateRequest r) =>
 app.MapPost("/api/translate/html", (HtmlRequest r) =>
 {
     var source = words.SourceOf(r.Source, r.Target, r.Text);
-    if (!words.Supports(r.Source, source, r.Target))
+    if (RefusedPair(r.Source, source, r.Target) is IResult refused)
     {
-        return Error(400, $"Unsupported language pair {source}-{r.Target}");
+        return refused;
     }
     var (sourceHtml, targetHtml) = words.Annotate(r.Text ?? "", source, r.Target);
     return Results.Json(new
@@ -124,9 +124,9 @@ app.MapGet("/api/lookup/languages", () => WordList.Pairs.Select(p => new { Sourc
 app.MapPost("/api/lookup", (LookupRequest r) =>
 {
     var source = words.SourceOf(r.Source, r.Target, r.Term);
-    if (!words.Supports(r.Source, source, r.Target))
+    if (RefusedPair(r.Source, source, r.Target) is IResult refused)
     {
-        return Error(400, $"Unsupported language pair {source}-{r.Target}");
+        return refused;
     }
     return Results.Json(words.Lookup(r.Term ?? "", source).Select(e => new { Source = e.Word, Target = e.Translation }));
 });
@@ -142,8 +142,11 @@ IResult CheckFile(FileRequest r)
         return Error(400, $"Unsupported format {r.Format}");
     }
     var source = words.SourceOf(r.Source, r.Target, "");
-    return words.Supports(r.Source, source, r.Target) ? null : Error(400, $"Unsupported language pair {source}-{r.Target}");
+    return RefusedPair(r.Source, source, r.Target);
 }
+
+IResult RefusedPair(string requestedSource, string source, string target) =>
+    words.Supports(requestedSource, source, target) ? null : Error(400, $"Unsupported language pair {source}-{target}");
 
 Job TranslateFile(FileRequest r)
 {
