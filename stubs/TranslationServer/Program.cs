@@ -309,7 +309,7 @@ class WordList
     }
 
     static string Word(string id, string type, string text, string annotation, string value) =>
-        $"<span class=\"{annotation}\"{(value == null ? "" : $" value=\"{WebUtility.HtmlEncode(value)}\"")}>" +
+        $"<span class=\"{annotation}\"{(value == null ? "" : $" value=\"{value.Replace("&", "&amp;").Replace("\"", "&quot;")}\"")}>" +
         $"<span class=\"fenravo_token_word\" id=\"{id}\" value=\"{type}\">{text}</span></span>";
 
     public IEnumerable<Entry> Lookup(string term, string source) =>

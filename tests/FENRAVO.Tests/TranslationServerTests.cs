@@ -7,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using FENRAVO.Common.Apps;
 using FENRAVO.TranslationAPI;
+using FENRAVO.TranslationAPI.Controls.AnnonatedText;
 using FENRAVO.TranslationAPI.Multipart;
 using Xunit;
 
@@ -76,14 +77,17 @@ namespace FENRAVO.Tests
         {
             var behavior = await StartAsync();
 
-            var result = await behavior.TranslationAPI.TranslateWithHtmlAnnotationsAsync("Houses, Zork", CancellationToken.None);
+            var result = await behavior.TranslationAPI.TranslateWithHtmlAnnotationsAsync("Houses is, Zork", CancellationToken.None);
 
             Assert.Equal("en", result.SourceDetectedLanguage.DetectedLanguage);
             Assert.StartsWith("<html><body><span class=\"fenravo_seg\" id=\"1\">", result.Source);
             Assert.Contains("<span class=\"fenravo_lemma\" value=\"house\"><span class=\"fenravo_token_word\" id=\"1_1\" value=\"noun:common\">Houses</span></span>", result.Source);
             Assert.Contains("<span class=\"fenravo_lemma\" value=\"maison\"><span class=\"fenravo_token_word\" id=\"1_1\" value=\"noun:common\">Maisons</span></span>", result.Target);
-            Assert.Contains("<span class=\"fenravo_token_punctuation\" id=\"1_2\">,</span>", result.Target);
-            Assert.Contains("<span class=\"fenravo_nfw_source\"><span class=\"fenravo_token_word\" id=\"1_3\" value=\"unkn\">Zork</span></span>", result.Source);
+            Assert.Contains("<span class=\"fenravo_token_punctuation\" id=\"1_3\">,</span>", result.Target);
+            Assert.Contains("<span class=\"fenravo_nfw_source\"><span class=\"fenravo_token_word\" id=\"1_4\" value=\"unkn\">Zork</span></span>", result.Source);
+            // As the panel imports it: accented lemmas arrive as they are.
+            var est = (WordToken)AnnotatedText.Import(result.Target, "fr", "p1", null).TokensById["p1"]["1_2"].Single();
+            Assert.Equal(("est", "être"), (est.Text, est.Lemma));
         }
 
         [Fact]
