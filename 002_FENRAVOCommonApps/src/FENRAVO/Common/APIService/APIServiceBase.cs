@@ -18,7 +18,6 @@ namespace FENRAVO.Common.APIService
     /// </summary>
     public abstract class APIServiceBase
     {
-        private static readonly JsonSerializer sSerializer = JsonSerializer.Create();
         private readonly HttpClient mHttpClient;
 
         protected APIServiceBase(ServerSettings serverSettings)
@@ -56,10 +55,9 @@ namespace FENRAVO.Common.APIService
 
         protected Task<T> PostAsync<T>(string route, object body, CancellationToken ct)
         {
-            var json = JToken.FromObject(body, sSerializer).ToString(Formatting.None);
             return SendAsync<T>(new HttpRequestMessage(HttpMethod.Post, route)
             {
-                Content = new StringContent(json, Encoding.UTF8, "application/json")
+                Content = new StringContent(SimpleJson.SerializeObject(body), Encoding.UTF8, "application/json")
             }, ct);
         }
 
@@ -81,7 +79,7 @@ namespace FENRAVO.Common.APIService
                     }
                     throw new APIException(error ?? $"{(int)response.StatusCode} {response.ReasonPhrase}");
                 }
-                return JToken.Parse(text).ToObject<T>(sSerializer);
+                return SimpleJson.DeserializeObject<T>(text);
             }
         }
 
