@@ -30,6 +30,7 @@ namespace FENRAVO.OmniTranslator.Service
             WindowState = WindowState.Minimized;
 
             Loaded += OnLoaded;
+            Unloaded += OnUnloaded;
             // Restoring fades the window in over 250 ms; the position is refreshed on every state
             // change so it reappears next to the pointer.
             StateChanged += (o, e) =>
@@ -53,13 +54,9 @@ namespace FENRAVO.OmniTranslator.Service
         {
             MouseHookManager.MouseMove += OnMouseHookOnOnMouseMove;
 
-            // Disposed on unload; the event subscriptions made here are not added to this list.
+            // Disposed on unload; the event subscriptions made here are removed in OnUnloaded.
             mSubs = new List<IDisposable>();
-            OmniTranslatorManager.Instance.OmniTranslatorIsActiveChanged += (s, a) =>
-            {
-                if (a.IsActive)
-                    RefreshWindowPosition();
-            };
+            OmniTranslatorManager.Instance.OmniTranslatorIsActiveChanged += OnOmniTranslatorIsActiveChanged;
 
             var vm = (MainViewModel)DataContext;
 
@@ -69,7 +66,24 @@ namespace FENRAVO.OmniTranslator.Service
                 vm.PropertyChanged += mainViewModel_PropertyChanged;
                 vm.Detected += mainViewModel_Detected;
             }
-            Unloaded += (o, eventArgs) => mSubs.ForEach(e => e.Dispose());
+        }
+
+        private void OnUnloaded(object sender, RoutedEventArgs args)
+        {
+            MouseHookManager.MouseMove -= OnMouseHookOnOnMouseMove;
+            OmniTranslatorManager.Instance.OmniTranslatorIsActiveChanged -= OnOmniTranslatorIsActiveChanged;
+            if (DataContext is MainViewModel vm)
+            {
+                vm.PropertyChanged -= mainViewModel_PropertyChanged;
+                vm.Detected -= mainViewModel_Detected;
+            }
+            mSubs.ForEach(e => e.Dispose());
+        }
+
+        private void OnOmniTranslatorIsActiveChanged(object sender, ActivationEventArgs args)
+        {
+            if (args.IsActive)
+                RefreshWindowPosition();
         }
 
         private void mainViewModel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

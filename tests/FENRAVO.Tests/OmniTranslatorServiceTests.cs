@@ -11,6 +11,7 @@ using FENRAVO.Common.Hooks.Events;
 using FENRAVO.Common.Hooks.Modules.Keyboard.Shortcut;
 using FENRAVO.Common.Hooks.Modules.Mouse.Stop;
 using FENRAVO.OmniTranslator.Service;
+using FENRAVO.OmniTranslator.Service.Helpers.Mediator;
 using FENRAVO.OmniTranslator.Service.Modules;
 using FENRAVO.OmniTranslator.Service.ViewModel;
 using FENRAVO.TranslationAPI;
@@ -55,6 +56,24 @@ namespace FENRAVO.Tests
             // Rules of another process only: no rule applies.
             rules.Init("[" + otherProcessRules + "]");
             Assert.Equal(AutomationDisplayMode.OCRIfUiAutomationIsEmpty, rules.GetAutomationDisplayMode(new Element { CurrentName = "Save as" }));
+
+            // An empty field name needs no pattern: the rule applies unconditionally.
+            rules.Init("[{'ProcessName':'" + thisProcess + "','InternalRules':[{'MapFieldName':'','ApplyMode':'OCR'}]}]");
+            Assert.Equal(AutomationDisplayMode.OCR, rules.GetAutomationDisplayMode(new Element { CurrentName = "Save as" }));
+        }
+
+        [Fact]
+        public void MediatorHandlersMayDisposeOrRegisterWhileAMessageIsRaised()
+        {
+            var received = new List<string>();
+            IDisposable first = null;
+            first = Mediator<string>.Instance.Register(m => { received.Add("first " + m); first.Dispose(); Mediator<string>.Instance.Register(n => received.Add("late " + n)); });
+            Mediator<string>.Instance.Register(m => received.Add("second " + m));
+
+            Mediator<string>.Instance.Raise("a");
+            Assert.Equal(new[] { "first a", "second a" }, received);
+            Mediator<string>.Instance.Raise("b");
+            Assert.Equal(new[] { "first a", "second a", "second b", "late b" }, received);
         }
 
         [Fact]

@@ -79,9 +79,6 @@ namespace FENRAVO.OmniTranslator.Service.Modules
                     {
                         try
                         {
-                            // An invalid pattern throws here and is caught below, so only this
-                            // rule is skipped.
-                            Regex regex = new Regex(rule.Regex);
                             string fieldValue;
                             switch (rule.FieldName)
                             {
@@ -98,6 +95,9 @@ namespace FENRAVO.OmniTranslator.Service.Modules
                                 // evaluated for it.
                                 default: Logger.Warning("rule FielName not valkid {FieldName}", rule.FieldName); continue;
                             }
+                            // An invalid pattern throws here and is caught below, so only this
+                            // rule is skipped.
+                            Regex regex = new Regex(rule.Regex);
                             // A null field value never matches, so the next rule is tried.
                             if (fieldValue is not null)
                             {

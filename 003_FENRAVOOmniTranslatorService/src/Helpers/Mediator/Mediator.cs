@@ -74,10 +74,10 @@ namespace FENRAVO.OmniTranslator.Service.Helpers.Mediator
         /// <param name="ev">The message.</param>
         public void Raise(T ev = default)
         {
-            // Handlers run while the list lock is held; a handler that registers or disposes on
-            // this same thread changes the list during the foreach and throws.
+            // Handlers run while the list lock is held, over a copy of the list, so a handler that
+            // registers or disposes on this same thread does not break the broadcast.
             lock (mActiveSubscribtions)
-                foreach (Subscribtion subscribtion in mActiveSubscribtions)
+                foreach (Subscribtion subscribtion in mActiveSubscribtions.ToArray())
                 {
                     subscribtion.Raise(ev);
                 }

@@ -85,9 +85,9 @@ namespace FENRAVO.OmniTranslator.Service.Modules.Automation
 
                 if (runtimeID != null && runtimeID.Any())
                 {
-                    // Digits are joined with no separator, so runtime ids {1, 23} and {12, 3} both
-                    // give "123".
-                    id = runtimeID.Aggregate("", (prev, next) => prev + next);
+                    // Parts are joined with a separator, so runtime ids {1, 23} and {12, 3} stay
+                    // distinct.
+                    id = string.Join(".", runtimeID);
                 }
                 else
                 {

@@ -157,8 +157,11 @@ namespace FENRAVO.OmniTranslator.Service.Modules.OCR
 
             var bmp = new Bitmap(width, height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
 
-            Graphics.FromImage(bmp).CopyFromScreen(rc.left, rc.top, 0, 0, new Size(width, height),
-                CopyPixelOperation.SourceCopy);
+            using (Graphics g = Graphics.FromImage(bmp))
+            {
+                g.CopyFromScreen(rc.left, rc.top, 0, 0, new Size(width, height),
+                    CopyPixelOperation.SourceCopy);
+            }
 
             bound.X = rc.left;
             bound.Y = rc.top;
@@ -179,12 +182,15 @@ namespace FENRAVO.OmniTranslator.Service.Modules.OCR
             }
 
             Bitmap bmp = null;
+            IntPtr hwnd = IntPtr.Zero, hdcSrc = IntPtr.Zero, hdcDest = IntPtr.Zero, hBitmap = IntPtr.Zero, hOld = IntPtr.Zero;
+            bool isCaretHide = false;
+            Bitmap imageWithCaret = null;
 
             try
             {
                 // The window is found from the top-left corner of boundingRect, not from the
                 // pointer position.
-                IntPtr hwnd = User32.WindowFromPoint(boundingRect.X, boundingRect.Y);
+                hwnd = User32.WindowFromPoint(boundingRect.X, boundingRect.Y);
 
                 if (hwnd == IntPtr.Zero)
                 {
@@ -193,25 +199,25 @@ namespace FENRAVO.OmniTranslator.Service.Modules.OCR
                 }
 
                 // Hide caret if needed
-                bool isCaretHide = User32.HideCaret(hwnd);
+                isCaretHide = User32.HideCaret(hwnd);
 
-                IntPtr hdcSrc = User32.GetWindowDC(hwnd);
+                hdcSrc = User32.GetWindowDC(hwnd);
 
                 User32.RECT rc = new User32.RECT();
                 User32.GetWindowRect(hwnd, ref rc);
 
                 int w = rc.right - rc.left;
                 int h = rc.bottom - rc.top;
-                IntPtr hdcDest = GDI32.CreateCompatibleDC(hdcSrc);
-                IntPtr hBitmap = GDI32.CreateCompatibleBitmap(hdcSrc, w, h);
-                IntPtr hOld = GDI32.SelectObject(hdcDest, hBitmap);
+                hdcDest = GDI32.CreateCompatibleDC(hdcSrc);
+                hBitmap = GDI32.CreateCompatibleBitmap(hdcSrc, w, h);
+                hOld = GDI32.SelectObject(hdcDest, hBitmap);
 
                 // The bitmap is also selected into the window DC, so the blit copies from whatever
                 // that DC then holds.
                 GDI32.SelectObject(hdcSrc, hBitmap);
 
                 GDI32.BitBlt(hdcDest, 0, 0, w, h, hdcSrc, 0, 0, GDI32.SRCCOPY);
-                Bitmap imageWithCaret = Image.FromHbitmap(hBitmap);
+                imageWithCaret = Image.FromHbitmap(hBitmap);
 
                 // An all-black copy is treated as a failed window-DC capture and replaced by a
                 // screen copy of boundingRect.
@@ -245,20 +251,34 @@ namespace FENRAVO.OmniTranslator.Service.Modules.OCR
                     bmp = imageWithCaret.Clone(new Rectangle(x, y, width, height),
                         System.Drawing.Imaging.PixelFormat.Format32bppArgb);
                 }
-
-                // Cleanup and caret restore run only on the success path; an exception skips them.
-                GDI32.DeleteObject(hOld);
-                GDI32.DeleteDC(hdcDest);
-                User32.ReleaseDC(hwnd, hdcSrc);
+            }
+            catch (Exception ex)
+            {
+                Logger.Warning(ex, "GetWindowsScreenPortion, with parameter {@boundingRect}", boundingRect);
+            }
+            finally
+            {
+                // Cleanup and caret restore run on every path: the bitmap is selected out of the
+                // memory DC and both DCs are let go before the bitmap is deleted.
+                imageWithCaret?.Dispose();
+                if (hdcDest != IntPtr.Zero)
+                {
+                    GDI32.SelectObject(hdcDest, hOld);
+                    GDI32.DeleteDC(hdcDest);
+                }
+                if (hdcSrc != IntPtr.Zero)
+                {
+                    User32.ReleaseDC(hwnd, hdcSrc);
+                }
+                if (hBitmap != IntPtr.Zero)
+                {
+                    GDI32.DeleteObject(hBitmap);
+                }
 
                 if (isCaretHide)
                 {
                     User32.ShowCaret(hwnd);
                 }
-            }
-            catch (Exception ex)
-            {
-                Logger.Warning(ex, "GetWindowsScreenPortion, with parameter {@boundingRect}", boundingRect);
             }
 
             return bmp;
@@ -372,7 +392,7 @@ namespace FENRAVO.OmniTranslator.Service.Modules.OCR
             {
                 string result = await Task.Run(async () =>
                 {
-                    OcrRequest? requestRequest = CreateRequestAndSaveImage(bound, lastPoints, sourceLang, token);
+                    OcrRequest? requestRequest = CreateRequestAndSaveImage(ref bound, lastPoints, sourceLang, token);
                     if (requestRequest is null)
                     {
                         return string.Empty;
@@ -397,7 +417,7 @@ namespace FENRAVO.OmniTranslator.Service.Modules.OCR
                     if (drawVisualCue && !(response is null) && (!(response.TextBoudingBox is null)) && response.TextBoudingBox.Length > 0)
                     {
                         // Only the first box is drawn, shifted from image coordinates back to
-                        // screen coordinates.
+                        // screen coordinates by the bound the image was captured from.
                         var rect = response.TextBoudingBox[0];
                         rect.X += bound.X;
                         rect.Y += bound.Y;
@@ -435,9 +455,8 @@ namespace FENRAVO.OmniTranslator.Service.Modules.OCR
 
         private async Task WriteRequest(OcrRequest requestRequest, CancellationToken token)
         {
-            // Append mode: if an older request file survived, this JSON is added after it and the
-            // file holds two documents.
-            using (StreamWriter? file = new StreamWriter(mRequestFileName, true))
+            // An older request file kept in debug mode is overwritten, so the file holds one document.
+            using (StreamWriter? file = new StreamWriter(mRequestFileName, false))
             {
                 string json = SimpleJson.SerializeObject(requestRequest);
                 await file.WriteAsync(mDebugMode ? JsonFormatter.BasicFormat(json) : json).ConfigureAwait(false);
@@ -468,7 +487,7 @@ namespace FENRAVO.OmniTranslator.Service.Modules.OCR
             return bitmap;
         }
 
-        private OcrRequest? CreateRequestAndSaveImage(Rectangle boundingRect, IList<Point> lastPoints, string sourceLang, CancellationToken token)
+        private OcrRequest? CreateRequestAndSaveImage(ref Rectangle boundingRect, IList<Point> lastPoints, string sourceLang, CancellationToken token)
         {
             if (lastPoints == null || !lastPoints.Any())
             {
@@ -482,16 +501,21 @@ namespace FENRAVO.OmniTranslator.Service.Modules.OCR
                 return null!;
             }
 
-            token.ThrowIfCancellationRequested();
+            using (bitmap)
+            {
+                token.ThrowIfCancellationRequested();
 
-            // File names depend only on mBaseName, so two concurrent requests on engines sharing a
-            // base name and folder overwrite each other.
-            mImageFileName = Path.Combine(mTempLocation, mBaseName + ".png");
-            mRequestFileName = Path.Combine(mTempLocation, mBaseName + ".Request.json");
-            mResponseFileName = Path.Combine(mTempLocation, mBaseName + ".Response.json");
+                // File names depend only on mBaseName, so two concurrent requests on engines sharing a
+                // base name and folder overwrite each other.
+                mImageFileName = Path.Combine(mTempLocation, mBaseName + ".png");
+                mRequestFileName = Path.Combine(mTempLocation, mBaseName + ".Request.json");
+                mResponseFileName = Path.Combine(mTempLocation, mBaseName + ".Response.json");
+                // A response kept in debug mode from an earlier request must not be read as this one's.
+                File.Delete(mResponseFileName);
 
-            // Save image
-            bitmap.Save(mImageFileName, System.Drawing.Imaging.ImageFormat.Png);
+                // Save image
+                bitmap.Save(mImageFileName, System.Drawing.Imaging.ImageFormat.Png);
+            }
 
             token.ThrowIfCancellationRequested();
 
@@ -552,6 +576,7 @@ namespace FENRAVO.OmniTranslator.Service.Modules.OCR
                     {
                         Logger.Warning(exception, "Clean : unable to kill OCR process");
                     }
+                    mExeProcess.Dispose();
                     mExeProcess = null;
                 }
                 if (!mDebugMode)
@@ -633,6 +658,7 @@ namespace FENRAVO.OmniTranslator.Service.Modules.OCR
                     // kill.
                     if (mExeProcess.WaitForExit(maxDuration))
                     {
+                        mExeProcess.Dispose();
                         mExeProcess = null;
 
                         long processDuration = stopWatch.ElapsedMilliseconds;
