@@ -45,6 +45,8 @@ namespace FENRAVO.TranslationAPI.Controls
       {
          mStartTime = DateTime.Now;
          mEndTranslationTime = null;
+         // A timer left by an earlier start is stopped before it is replaced.
+         mTranslationDurationRefreshTimer?.Stop();
          // A refresh once per second makes a bound duration display count up while no progress
          // arrives.
          mTranslationDurationRefreshTimer = WPFTimer.DoEach(TimeSpan.FromSeconds(1), RaiseTranslationDurationChanged);

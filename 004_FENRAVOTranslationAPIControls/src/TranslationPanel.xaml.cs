@@ -171,9 +171,9 @@ namespace FENRAVO.TranslationAPI.Controls
                     }
                 }
 
-                // This writes the field rather than DuringTranslation, so the setter's
-                // progress-bar and focus changes do not run here.
-                this.mDuringTranslation = false;
+                // Through the setter, so the progress bar is hidden and a later start is seen
+                // as a change.
+                this.DuringTranslation = false;
             }
         }
 
@@ -669,9 +669,10 @@ namespace FENRAVO.TranslationAPI.Controls
             ExtendedBlock currentBlock = null;
             try
             {
-                // Replacing source paragraphs raises TextChanged. The flag keeps that event from
-                // being taken as a user edit that would cancel this translation.
-                this.mSkipTextChanged = true;
+                // Replacing source paragraphs raises TextChanged; RefreshSourceBlock sets the flag
+                // around each replacement. It starts cleared, so a user edit made before then
+                // still cancels this translation.
+                this.mSkipTextChanged = false;
                 this.mTranslationCancellationTokenSource.Token.ThrowIfCancellationRequested();
 
                 var blocks = blocksToTranslate as IList<ExtendedBlock> ?? blocksToTranslate.ToList();
@@ -701,7 +702,7 @@ namespace FENRAVO.TranslationAPI.Controls
                         .ContinueWith(c =>
                             {
                                 var block1 = currentBlock1;
-                                if (c.IsCompleted && c.IsFaulted == false)
+                                if (c.Status == TaskStatus.RanToCompletion && c.Result != null)
                                 {
                                     // The continuation is not guaranteed to run on the UI thread,
                                     // so document changes are posted to the Dispatcher. Queued
@@ -770,9 +771,11 @@ namespace FENRAVO.TranslationAPI.Controls
                                     this.mErrorText = AnnotatedText.CreateAnnotatedTextFromText(c.Exception.InnerException.Message);
                                 }
                                 // The error text goes only to the target paragraph; the source
-                                // paragraph keeps its text.
+                                // paragraph keeps its text and is marked Error, so a later
+                                // translation retries it.
                                 this.Dispatcher.BeginInvoke((Action)(() =>
                                 {
+                                    block1.Item.SetTranslationState(BlockState.Error);
                                     this.RefreshTargetBlock(this.mErrorText, block1, BlockState.Error);
                                 }));
                             }, this.mTranslationCancellationTokenSource.Token);
@@ -859,10 +862,11 @@ namespace FENRAVO.TranslationAPI.Controls
                 var updatedText = previousSourceTextBeforeCaret + previousSourceTextAfterCaret;
                 foreach (var diffSection in Diff(updatedText.ToList(), 0, updatedText.Length, newText.ToList(), 0, newText.Length, EqualityComparer<char>.Default, 1).ToList())
                 {
-                    // The caret falls inside this section. In Equal or Add the remaining count is
-                    // added. In Delete nothing is added, so a caret inside deleted text lands
-                    // where that text was.
-                    if (initialLength <= diffSection.Length)
+                    // The caret falls inside this section of old text. In Equal the remaining
+                    // count is added. In Delete nothing is added, so a caret inside deleted text
+                    // lands where that text was. An Add section holds no old characters, so the
+                    // caret is never placed inside it.
+                    if (diffSection.Type != DiffSectionType.Add && initialLength <= diffSection.Length)
                     {
                         switch (diffSection.Type)
                         {

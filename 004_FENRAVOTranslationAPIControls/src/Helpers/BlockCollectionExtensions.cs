@@ -63,7 +63,7 @@ namespace FENRAVO.TranslationAPI.Controls.Helpers
 
 		/// <summary>
 		/// Rebuilds this collection in the order of source, reusing an existing block whose Tag
-		/// equals the source Tag and adding an empty Paragraph where none matches.
+		/// equals the source Tag, each at most once, and adding an empty Paragraph where none matches.
 		/// </summary>
 		public static void RebuildTree(this BlockCollection @this, BlockCollection source)
 		{
@@ -79,6 +79,7 @@ namespace FENRAVO.TranslationAPI.Controls.Helpers
 				var existingBlock = existingBlocks.FirstOrDefault(b => Equals(sourceBlock.Tag, b.Tag));
 				if (existingBlock != null)
 				{
+					existingBlocks.Remove(existingBlock);
 					existingBlock.Tag = sourceTag;
 
 					@this.Add(existingBlock);
