@@ -66,16 +66,16 @@ namespace FENRAVO.WpfApp.Common
         /// </summary>
         public void UpdateChildMargins()
         {
-            // The outer edges are found from the highest Grid.Row and Grid.Column used by a child,
-            // not from the row and column definitions.
+            // The outer edges are found from the highest row and column a child covers, spans
+            // included, not from the row and column definitions.
             var maxColumn = 0;
             var maxRow = 0;
 
             // Work out how many columns and rows we have
             foreach (UIElement o in InternalChildren)
             {
-                var row = GetRow(o);
-                var col = GetColumn(o);
+                var row = GetRow(o) + GetRowSpan(o) - 1;
+                var col = GetColumn(o) + GetColumnSpan(o) - 1;
                 if (row > maxRow)
                     maxRow = row;
                 if (col > maxColumn)
@@ -103,11 +103,11 @@ namespace FENRAVO.WpfApp.Common
                 // ColumnSpacing 10 and three columns, the gaps are 0 | 5+5 | 5+5 | 0.
                 if (row == 0)
                     top = 0;
-                if (row == maxRow)
+                if (row + GetRowSpan(element) - 1 == maxRow)
                     bottom = 0;
                 if (col == 0)
                     left = 0;
-                if (col == maxColumn)
+                if (col + GetColumnSpan(element) - 1 == maxColumn)
                     right = 0;
 
                 var existing = CellMargin;

@@ -71,12 +71,12 @@ namespace FENRAVO.WpfApp.Common
             }
 
             var link = param as Hyperlink;
-            // LocalPath requires an absolute URI; a relative NavigateUri makes it throw.
+            // LocalPath requires an absolute URI; a relative NavigateUri is used as written.
             Uri uri = link?.NavigateUri;
             if (uri != null)
             {
                 // Links without a NavigateUri are ignored silently.
-                action(uri.LocalPath);
+                action(uri.IsAbsoluteUri ? uri.LocalPath : uri.OriginalString);
             }
         }
 
@@ -125,7 +125,7 @@ namespace FENRAVO.WpfApp.Common
         // What to do when the hyperlink is clicked
         private static void Hyperlink_RequestNavigate(object sender, System.Windows.Navigation.RequestNavigateEventArgs e)
         {
-            OpenFile(e.Uri.LocalPath);
+            OpenFile(e.Uri.IsAbsoluteUri ? e.Uri.LocalPath : e.Uri.OriginalString);
             // Marking the event handled stops the default navigation from also running for the
             // same click.
             e.Handled = true;

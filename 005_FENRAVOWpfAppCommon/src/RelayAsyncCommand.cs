@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Threading.Tasks;
+using System.Windows.Input;
 
 namespace FENRAVO.WpfApp.Common
 {
@@ -69,9 +70,9 @@ namespace FENRAVO.WpfApp.Common
                 // The body runs on a pool thread; the continuation is marshalled back to the
                 // caller's synchronization context so Ended and the IsExecuting reset happen on
                 // that thread. It runs whether the task faulted or not, and an exception from the
-                // body is not passed to Ended.
+                // body is passed to Ended as the Error of RunWorkerCompletedEventArgs.
                 Task.Run(() => { base.Execute(parameter); })
-                    .ContinueWith(t => { OnRunWorkerCompleted(EventArgs.Empty); },
+                    .ContinueWith(t => { OnRunWorkerCompleted(t.IsFaulted ? new RunWorkerCompletedEventArgs(null, t.Exception.GetBaseException(), false) : EventArgs.Empty); },
                         TaskScheduler.FromCurrentSynchronizationContext());
             }
             catch (Exception err) { OnRunWorkerCompleted(new RunWorkerCompletedEventArgs(null, err, true)); }
@@ -84,6 +85,8 @@ namespace FENRAVO.WpfApp.Common
         private void OnRunWorkerCompleted(EventArgs e)
         {
             IsExecuting = false;
+            // Bound controls query CanExecute again now, not at the next input.
+            CommandManager.InvalidateRequerySuggested();
             Ended?.Invoke(this, e);
         }
     }

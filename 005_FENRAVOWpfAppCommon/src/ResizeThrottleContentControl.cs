@@ -79,14 +79,15 @@ namespace FENRAVO.WpfApp.Common
 
         /// <summary>
         /// The child fills the inner area, e.g. ActualWidth 300 with borders 2 and 2 gives a child
-        /// width of 296. Non-FrameworkElement content is left alone.
+        /// width of 296; a size smaller than the borders gives 0. Non-FrameworkElement content is
+        /// left alone.
         /// </summary>
         private void UpdateContent(bool throttled) {
             if (throttled || NoThrottleEnabled) {
                 var content = Content as FrameworkElement;
                 if (content != null) {
-                    content.Width = ActualWidth - (BorderThickness.Left + BorderThickness.Right);
-                    content.Height = ActualHeight - (BorderThickness.Top + BorderThickness.Bottom);
+                    content.Width = Math.Max(0, ActualWidth - (BorderThickness.Left + BorderThickness.Right));
+                    content.Height = Math.Max(0, ActualHeight - (BorderThickness.Top + BorderThickness.Bottom));
                 }
             }
         }

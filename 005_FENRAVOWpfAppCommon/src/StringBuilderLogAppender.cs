@@ -32,6 +32,12 @@ namespace FENRAVO.WpfApp.Common
                 mLogBox.Clear();
                 mNumberOfChar = 0;
                 LogFileName = logFileName;
+                // A timer left by an earlier Start is stopped before it is replaced.
+                if (mDispatcherTimer != null)
+                {
+                    mDispatcherTimer.Stop();
+                    mDispatcherTimer.Tick -= DequeueLogEntries;
+                }
                 // DispatcherTimer binds to the calling thread's dispatcher, so Start must run on
                 // the thread that owns the log box.
                 mDispatcherTimer = new DispatcherTimer();
