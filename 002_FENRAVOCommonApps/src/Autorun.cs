@@ -26,7 +26,7 @@ namespace FENRAVO.Common.Apps
             {
                 // Writes under the current user's Run key, so no elevation is needed and only this
                 // user is affected.
-                var key = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
+                using var key = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
                 if (key != null)
                 {
                     // Null counts as false, so null removes the entry.

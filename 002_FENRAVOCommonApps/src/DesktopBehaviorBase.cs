@@ -293,13 +293,14 @@ namespace FENRAVO.Common.Apps
                 return false;
             try
             {
-                // A previous watcher is stopped and unhooked before a new one is created, so
-                // calling LoadSettings again does not leave two handlers reacting to the same
-                // file.
+                // A previous watcher is stopped, unhooked and disposed before a new one is
+                // created, so calling LoadSettings again does not leave two handlers reacting to
+                // the same file, nor the old watcher's handle open.
                 if (mSettingsFileWatcher != null)
                 {
                     mSettingsFileWatcher.EnableRaisingEvents = false;
                     mSettingsFileWatcher.Changed -= OnSettingsFileChanged;
+                    mSettingsFileWatcher.Dispose();
                 }
 
                 var localSettingsDirectory = Path.GetDirectoryName(mUserSettingsFileName);

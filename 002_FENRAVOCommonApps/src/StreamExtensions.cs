@@ -11,27 +11,28 @@ namespace FENRAVO.Common.Apps
         private const int DefaultBufferSize = 1024;
 
         /// <summary>
-        /// Always disposes the stream after reading, even when leaveOpen is true, so leaveOpen has
-        /// no lasting effect.
+        /// Disposes the stream after reading unless leaveOpen is true.
         /// </summary>
         public static string ToString(this Stream stream, bool leaveOpen)
         {
             using (var sr = new StreamReader(stream, Encoding.UTF8, true, DefaultBufferSize, leaveOpen: leaveOpen))
             {
                 var data = sr.ReadToEnd();
-                stream.Dispose();
+                if (!leaveOpen)
+                    stream.Dispose();
                 return data;
             }
         }
         /// <summary>
-        /// Same as ToString: the stream is disposed whatever leaveOpen says.
+        /// Same as ToString: the stream is disposed unless leaveOpen is true.
         /// </summary>
         public static async Task<string> ToStringAsync(this Stream stream, bool leaveOpen)
         {
             using (var sr = new StreamReader(stream, Encoding.UTF8, true, DefaultBufferSize, leaveOpen: leaveOpen))
             {
                 var data = await sr.ReadToEndAsync();
-                stream.Dispose();
+                if (!leaveOpen)
+                    stream.Dispose();
                 return data;
             }
         }

@@ -58,6 +58,18 @@ namespace FENRAVO.Tests
         }
 
         [Fact]
+        public async Task StreamIsReadAsTextAndStaysOpenOnlyWhenAsked()
+        {
+            var stream = Abc();
+            Assert.Equal("abc", stream.ToString(true));
+            stream.Position = 0;
+            Assert.Equal("abc", await stream.ToStringAsync(true));
+            stream.Position = 0;
+            Assert.Equal("abc", await stream.ToStringAsync(false));
+            Assert.False(stream.CanRead);
+        }
+
+        [Fact]
         public void LCSDiffGivesEqualDeleteAndAddRunsOfASmallEdit()
         {
             var before = "the cat sat".ToList();
