@@ -873,9 +873,6 @@ namespace FENRAVO.TranslationAPI.Controls
                             case DiffSectionType.Equal:
                                 newIndex += initialLength;
                                 break;
-                            case DiffSectionType.Add:
-                                newIndex += initialLength;
-                                break;
                         }
 
                         break;
