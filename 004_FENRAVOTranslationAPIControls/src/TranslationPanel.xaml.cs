@@ -345,12 +345,12 @@ namespace FENRAVO.TranslationAPI.Controls
                     }
 
                     // Mark as dirty the target blocks that don't exist in source
-                    foreach (var block2 in this.mTgtRichTextBox.Document.Blocks)
+                    foreach (var targetBlock in this.mTgtRichTextBox.Document.Blocks)
                     {
                         // Target paragraphs whose Tag is no longer in the source are marked Dirty.
-                        if (!this.mSrcRichTextBox.Document.Blocks.Any(b => object.Equals(b.Tag, block2.Tag)))
+                        if (!this.mSrcRichTextBox.Document.Blocks.Any(b => object.Equals(b.Tag, targetBlock.Tag)))
                         {
-                            this.UpdateBlockState(block2, BlockState.Dirty);
+                            this.UpdateBlockState(targetBlock, BlockState.Dirty);
                         }
                     }
                 }
@@ -512,7 +512,6 @@ namespace FENRAVO.TranslationAPI.Controls
              * l'utilisateur peut laisser les segments mais quand le texte devient dirty il n'y a plus de segments.
              *
              */
-            var i = 0;
             // The outer maps are copied and then cleared, so only ids of blocks still in the
             // document get their entries back; paragraphs that were removed drop out. The inner
             // per-paragraph maps are shared with the copy, not duplicated.
@@ -569,8 +568,6 @@ namespace FENRAVO.TranslationAPI.Controls
                 {
                     this.TgtAnnotatedText.TokensById.Add(paragraphId, state == BlockState.Dirty ? new Dictionary<string, List<Token>>() : targetTokensByParagraphId[paragraphId]);
                 }
-
-                i++;
             }
             return extendedBlocks;
         }
@@ -694,14 +691,12 @@ namespace FENRAVO.TranslationAPI.Controls
                     this.mTranslationCancellationTokenSource.Token.ThrowIfCancellationRequested();
                     currentBlock.Item.SetTranslationState(BlockState.InProgress);
 
-                    var currentBlock1 = currentBlock;
                     // The continuation gets the token, so if cancellation is requested before it
                     // runs, it is cancelled and awaiting it throws OperationCanceledException into
                     // the handler below.
                     await this.TranslateWithAnnotationsAsync(currentBlock, this.SrcAnnotatedText, this.TgtAnnotatedText, this.mTranslationCancellationTokenSource.Token)
                         .ContinueWith(c =>
                             {
-                                var block1 = currentBlock1;
                                 if (c.Status == TaskStatus.RanToCompletion && c.Result != null)
                                 {
                                     // The continuation is not guaranteed to run on the UI thread,
@@ -713,45 +708,45 @@ namespace FENRAVO.TranslationAPI.Controls
                                         var beforeText = string.Empty;
                                         var afterText = string.Empty;
 
-                                        var caretPosition = 0;
+                                        var caretBlockIndex = 0;
                                         // While this flag is set, BindToCaretInline raises no
                                         // caret or lookup events.
                                         this.mBlockLookupRequest = true;
                                         var saveCaret = false;
                                         var currentCaret = this.mSrcRichTextBox.CaretPosition;
-                                        var block2 = this.mSrcRichTextBox.Document.Blocks.FirstOrDefault(b => b.Contains(currentCaret));
+                                        var caretBlock = this.mSrcRichTextBox.Document.Blocks.FirstOrDefault(b => b.Contains(currentCaret));
                                         // The caret sits in the block being refreshed, and that
                                         // block is about to be replaced by a new object. Its index
                                         // and the text on each side of the caret are kept so the
                                         // caret can be placed again afterwards.
-                                        if (block2 != null && object.Equals(block.Item, block2))
+                                        if (caretBlock != null && object.Equals(block.Item, caretBlock))
                                         {
                                             foreach (var sourceBlock in this.mSrcRichTextBox.Document.Blocks)
                                             {
-                                                if (sourceBlock.ContentStart.CompareTo(block2.ContentStart) == 0)
+                                                if (sourceBlock.ContentStart.CompareTo(caretBlock.ContentStart) == 0)
                                                 {
                                                     break;
                                                 }
 
-                                                caretPosition++;
+                                                caretBlockIndex++;
                                             }
 
-                                            beforeText = new TextRange(block2.ContentStart, this.mSrcRichTextBox.CaretPosition).Text;
-                                            afterText = new TextRange(this.mSrcRichTextBox.CaretPosition, block2.ContentEnd).Text;
+                                            beforeText = new TextRange(caretBlock.ContentStart, this.mSrcRichTextBox.CaretPosition).Text;
+                                            afterText = new TextRange(this.mSrcRichTextBox.CaretPosition, caretBlock.ContentEnd).Text;
                                             saveCaret = true;
                                         }
 
                                         this.mBlockLookupRequest = false;
                                         // AnnotatedTexts[0] is the annotated source and [1] the
                                         // target, in the order passed to Task.WhenAll.
-                                        this.RefreshSourceBlock(c.Result.AnnotatedTexts[0], block1, BlockState.Success);
+                                        this.RefreshSourceBlock(c.Result.AnnotatedTexts[0], block, BlockState.Success);
 
                                         if (saveCaret)
                                         {
-                                            this.RestoreCaretPosition(this.mSrcRichTextBox.Document.Blocks.ElementAtOrDefault(caretPosition), beforeText, afterText);
+                                            this.RestoreCaretPosition(this.mSrcRichTextBox.Document.Blocks.ElementAtOrDefault(caretBlockIndex), beforeText, afterText);
                                         }
 
-                                        this.RefreshTargetBlock(c.Result.AnnotatedTexts[1], block1, BlockState.Success);
+                                        this.RefreshTargetBlock(c.Result.AnnotatedTexts[1], block, BlockState.Success);
 
                                         // animation
                                         this.mProgressBar.Value += progressBarBlock;
@@ -775,8 +770,8 @@ namespace FENRAVO.TranslationAPI.Controls
                                 // translation retries it.
                                 this.Dispatcher.BeginInvoke((Action)(() =>
                                 {
-                                    block1.Item.SetTranslationState(BlockState.Error);
-                                    this.RefreshTargetBlock(this.mErrorText, block1, BlockState.Error);
+                                    block.Item.SetTranslationState(BlockState.Error);
+                                    this.RefreshTargetBlock(this.mErrorText, block, BlockState.Error);
                                 }));
                             }, this.mTranslationCancellationTokenSource.Token);
 
@@ -859,8 +854,8 @@ namespace FENRAVO.TranslationAPI.Controls
                 // then index 3 + 1 = 4.
                 var initialLength = previousSourceTextBeforeCaret.Length;
                 var newIndex = 0;
-                var updatedText = previousSourceTextBeforeCaret + previousSourceTextAfterCaret;
-                foreach (var diffSection in Diff(updatedText.ToList(), 0, updatedText.Length, newText.ToList(), 0, newText.Length, EqualityComparer<char>.Default, 1).ToList())
+                var previousSourceText = previousSourceTextBeforeCaret + previousSourceTextAfterCaret;
+                foreach (var diffSection in Diff(previousSourceText.ToList(), 0, previousSourceText.Length, newText.ToList(), 0, newText.Length, EqualityComparer<char>.Default, 1).ToList())
                 {
                     // The caret falls inside this section of old text. In Equal the remaining
                     // count is added. In Delete nothing is added, so a caret inside deleted text
@@ -1014,16 +1009,16 @@ namespace FENRAVO.TranslationAPI.Controls
 
         public event EventHandler<TranslationEventArgs> TranslationOccured;
 
-        private void RaiseTranslationOccured(IReadOnlyList<AnnotatedText> ret)
+        private void RaiseTranslationOccured(IReadOnlyList<AnnotatedText> annotatedTexts)
         {
             var handler = this.TranslationOccured;
             // The event is raised only for a pair of source and target texts. Subscriber
             // exceptions are logged to the debugger and swallowed so they cannot fail the
             // translation.
-            if (handler != null && ret != null && ret.Count == 2)
+            if (handler != null && annotatedTexts != null && annotatedTexts.Count == 2)
             {
-                var srcText = ret[0]?.Text;
-                var tgtText = ret[1]?.Text;
+                var srcText = annotatedTexts[0]?.Text;
+                var tgtText = annotatedTexts[1]?.Text;
                 try
                 {
                     handler(this, new TranslationEventArgs(srcText, tgtText));
@@ -1099,10 +1094,10 @@ namespace FENRAVO.TranslationAPI.Controls
 
                     // Source and target are imported concurrently under the same block id, so
                     // their tokens and segments share paragraph ids.
-                    var allTasks = await Task.WhenAll(annotedSourceTask, annotedTargetTask);
+                    var annotatedTexts = await Task.WhenAll(annotedSourceTask, annotedTargetTask);
 
-                    var ret = new BlockTranslationResult(allTasks, result.SourceDetectedLanguage);
-                    this.RaiseTranslationOccured(allTasks);
+                    var ret = new BlockTranslationResult(annotatedTexts, result.SourceDetectedLanguage);
+                    this.RaiseTranslationOccured(annotatedTexts);
                     return ret;
                 }
             }
@@ -1656,9 +1651,9 @@ namespace FENRAVO.TranslationAPI.Controls
                     // read-only background moves from the target pane to the source pane.
                     this.mSrcRichTextBox.IsReadOnly = true;
                     this.mSrcRichTextBox.IsReadOnlyCaretVisible = true;
-                    var foreBrush = this.Resources["ReadOnlyBackgroundBrush"] as Brush;
-                    this.mSrcRichTextBox.Background = foreBrush;
-                    this.mResizeSourceControl.Background = foreBrush;
+                    var backBrush = this.Resources["ReadOnlyBackgroundBrush"] as Brush;
+                    this.mSrcRichTextBox.Background = backBrush;
+                    this.mResizeSourceControl.Background = backBrush;
                     this.mResizeTargetControl.ClearValue(BackgroundProperty);
 
                     var targetText = this.mTgtRichTextBox.GetText();

@@ -23,7 +23,7 @@ namespace FENRAVO.WpfApp.Common
         /// This one does not inherit, so a scale applies only to the element it is set on. The
         /// default of 1 keeps the base size.
         /// </summary>
-        public static readonly DependencyProperty FontSizeOffsetProperty =
+        public static readonly DependencyProperty FontSizeScaleProperty =
             DependencyProperty.RegisterAttached("FontSizeScale", typeof(double), typeof(GlobalFontSize),
                 new FrameworkPropertyMetadata(1D, UpdateFontSize()));
 
@@ -39,12 +39,12 @@ namespace FENRAVO.WpfApp.Common
 
         public static double GetFontSizeScale(DependencyObject obj)
         {
-            return (double)obj.GetValue(FontSizeOffsetProperty);
+            return (double)obj.GetValue(FontSizeScaleProperty);
         }
 
         public static void SetFontSizeScale(DependencyObject obj, double value)
         {
-            obj.SetValue(FontSizeOffsetProperty, value);
+            obj.SetValue(FontSizeScaleProperty, value);
         }
 
         // ReSharper disable once InconsistentNaming

@@ -226,7 +226,7 @@ namespace FENRAVO.WpfApp.Common
             get
             {
                 return sCopyHyperlinkCommand ?? (sCopyHyperlinkCommand = new RelayCommand(param => {
-                    // Copies the local path, not the original URI text.
+                    // Copies the local path of an absolute URI, not the original URI text.
                     ExecuteOnFileName(param, Clipboard.SetText);
                 }));
             }

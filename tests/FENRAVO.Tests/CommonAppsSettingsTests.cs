@@ -15,7 +15,7 @@ namespace FENRAVO.Tests
     /// CommonApplicationData (/usr/share on Linux, written as root, removed after each test).
     /// Tests sharing those files belong to this collection.
     /// </summary>
-    [Collection("Settings files")]
+    [Collection(SettingsFiles.Collection)]
     public class CommonAppsSettingsTests : IDisposable
     {
         private static readonly string sUserRoot = Path.Combine(Path.GetTempPath(), "fenravo-user-" + Guid.NewGuid().ToString("N"));
