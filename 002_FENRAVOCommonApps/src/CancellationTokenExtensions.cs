@@ -12,9 +12,9 @@ namespace FENRAVO.Common.Apps
         public static CancellationToken AddTimeout(this CancellationToken cancellationToken, int timeoutInSeconds)
         {
             // Neither source is disposed here, so the timer lives until it fires.
-            var timeoutToken = new CancellationTokenSource();
-            timeoutToken.CancelAfter(TimeSpan.FromSeconds(timeoutInSeconds));
-            return CancellationTokenSource.CreateLinkedTokenSource(timeoutToken.Token, cancellationToken).Token;
+            var timeoutSource = new CancellationTokenSource();
+            timeoutSource.CancelAfter(TimeSpan.FromSeconds(timeoutInSeconds));
+            return CancellationTokenSource.CreateLinkedTokenSource(timeoutSource.Token, cancellationToken).Token;
         }
     }
 }

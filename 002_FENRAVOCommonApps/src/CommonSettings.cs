@@ -13,9 +13,9 @@ namespace FENRAVO.Common.Apps
         /// </summary>
         private static string ExtractLangCode(string s)
         {
-            int k = s.IndexOfAny(new[] { '-', '_' });
-            if (k > 0)
-                return s.Substring(0, k);
+            int separatorIndex = s.IndexOfAny(new[] { '-', '_' });
+            if (separatorIndex > 0)
+                return s.Substring(0, separatorIndex);
             else
                 return s;
         }

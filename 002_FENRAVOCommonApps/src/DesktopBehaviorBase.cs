@@ -10,7 +10,6 @@ using Newtonsoft.Json.Linq;
 using Serilog;
 using FENRAVO.Common.Apps.Properties;
 using FENRAVO.Common.APIService;
-using FENRAVO.Common.DataStructure;
 using FENRAVO.Common.JSON.Net;
 using FENRAVO.HistoryManagement;
 using FENRAVO.LookupAPI;
@@ -61,7 +60,7 @@ namespace FENRAVO.Common.Apps
                 var translationFormatCapabilities = mTranslationAPIWrapper?.ServiceTranslationFormatCapabilities;
                 if (translationFormatCapabilities == null)
                 {
-                    var settings = (SettingsBase)CurrentSettings;
+                    var settings = CurrentSettings;
                     if (settings == null)
                     {
                         return null;
@@ -139,8 +138,7 @@ namespace FENRAVO.Common.Apps
             loggerConfiguration = loggerConfiguration
                 .Enrich.WithThreadId()
                 .WriteTo.RollingFile(path, outputTemplate: "{Timestamp:HH:mm:ss.fff} [{ThreadId}]\t {Level}\t{MethodImp}: {Message}{NewLine}{Exception}", fileSizeLimitBytes: 1024 * 1024 * 1024, retainedFileCountLimit: 31);
-            var loggerProvider = new SerilogLoggerProvider().WithDefaultLogger(loggerConfiguration.CreateLogger());
-            return loggerProvider;
+            return new SerilogLoggerProvider().WithDefaultLogger(loggerConfiguration.CreateLogger());
         }
 
         #region UserSettings and MachineSettings
@@ -253,7 +251,7 @@ namespace FENRAVO.Common.Apps
             try
             {
                 JObject settings = SettingsFile<TSettings>.ReadJObject(fileName);
-                ((JToken)settings).ToObject<TSettings>();
+                settings.ToObject<TSettings>();
             }
             catch (Exception ex)
             {
@@ -327,7 +325,7 @@ namespace FENRAVO.Common.Apps
             try
             {
                 // We must mark every server in machine settings as ReadOnly.
-                var serversInMachineSettings = ((JToken)mMachineSettingsJObject).SelectToken("Servers").Select(token => token).Cast<JProperty>();
+                var serversInMachineSettings = mMachineSettingsJObject.SelectToken("Servers").Cast<JProperty>();
                 foreach (var server in serversInMachineSettings)
                 {
                     server.Value["IsReadOnly"] = new JValue(true);
@@ -345,7 +343,7 @@ namespace FENRAVO.Common.Apps
                 try
                 {
                     
-                    CurrentSettings = ((JToken)mergedJObject).ToObject<TSettings>();
+                    CurrentSettings = mergedJObject.ToObject<TSettings>();
                 }
                 catch (Newtonsoft.Json.JsonReaderException ex)
                 {
@@ -646,9 +644,7 @@ namespace FENRAVO.Common.Apps
             public async Task<LanguagePairWithProfiles[]> GetPropertiesAsync(CancellationToken ct,
                 ProfilesSort sortProfiles)
             {
-                LanguagePairWithProfiles[] supportedLanguages =
-                    await TranslationAPIService.GetPropertiesAsync(ct, sortProfiles, true, true);
-                return supportedLanguages;
+                return await TranslationAPIService.GetPropertiesAsync(ct, sortProfiles, true, true);
             }
 
            public async Task<string> TranslateAsync(string textSource, CancellationToken token,
@@ -661,50 +657,39 @@ namespace FENRAVO.Common.Apps
                     throw new APIException(Resources.You_must_first_select_a_default_server);
                 }
 
-                var result = await TranslationAPIService.TranslateAsync(mBehavior.TranslationOptions, textSource, token,
+                return await TranslationAPIService.TranslateAsync(mBehavior.TranslationOptions, textSource, token,
                     format);
-                return result;
             }
 
             public async Task<string[]> TranslateAsync(string[] textSource, CancellationToken token,
                 string format = null)
             {
-                var result =
-                    await TranslationAPIService.TranslateAsync(mBehavior.TranslationOptions, textSource, token, format);
-                return result;
+                return await TranslationAPIService.TranslateAsync(mBehavior.TranslationOptions, textSource, token, format);
             }
 
             public async Task<TranslationResponse> TranslateExAsync(string textSource, CancellationToken token,
                 string format = null)
             {
-                var translationResponse =
-                    await TranslationAPIService.TranslateExAsync(mBehavior.TranslationOptions, textSource, token, format);
-                return translationResponse;
+                return await TranslationAPIService.TranslateExAsync(mBehavior.TranslationOptions, textSource, token, format);
             }
 
             public async Task<TranslationResponse[]> TranslateExAsync(string[] textSource, CancellationToken token,
                 string format = null)
             {
-                var translationResponse =
-                    await TranslationAPIService.TranslateExAsync(mBehavior.TranslationOptions, textSource, token, format);
-                return translationResponse;
+                return await TranslationAPIService.TranslateExAsync(mBehavior.TranslationOptions, textSource, token, format);
             }
 
             public async Task<string> SendFeedbackAsync(TranslationFeedback feedback,
                 CancellationToken token = default(CancellationToken))
             {
-                var result = await TranslationAPIService.SendfeedbackAsync(feedback, token);
-                return result;
+                return await TranslationAPIService.SendfeedbackAsync(feedback, token);
             }
 
             public async Task<TranslationWithHtmlAnnotatedResult> TranslateWithHtmlAnnotationsAsync(string sourceText,
                 CancellationToken ct)
             {
-                var translationWithHtmlAnnotatedResult =
-                    await
-                        TranslationAPIService.TranslateWithHtmlAnnotationsAsync(mBehavior.TranslationOptions, sourceText,
-                            ct);
-                return translationWithHtmlAnnotatedResult;
+                return await TranslationAPIService.TranslateWithHtmlAnnotationsAsync(mBehavior.TranslationOptions, sourceText,
+                    ct);
             }
 
             public bool? CanTranslateFileAsync => TranslationAPIService.CanTranslateFileAsync;
@@ -757,17 +742,14 @@ namespace FENRAVO.Common.Apps
 
             public async Task<LanguagePair[]> GetSupportedLanguagesAsync()
             {
-                LanguagePair[] lookupSupportedLanguagePairs =
-                    await LookupAPIService.SupportedLanguagesAsync();
-                return lookupSupportedLanguagePairs;
+                return await LookupAPIService.SupportedLanguagesAsync();
             }
 
             public async Task<LookupMatch[]> LookupAsync(string term, CancellationToken ct)
             {
-                var lookupMatches = await LookupAsync(mBehavior.TranslationOptions.SourceLanguage,
+                return await LookupAsync(mBehavior.TranslationOptions.SourceLanguage,
                     mBehavior.TranslationOptions.TargetLanguage,
                     term, ct);
-                return lookupMatches;
             }
 
             public async Task<LookupMatch[]> LookupAsync(string source, string target, string term, CancellationToken ct)
@@ -787,8 +769,7 @@ namespace FENRAVO.Common.Apps
                             source = translateEx.DetectedLanguage;
                     }
                 }
-                var lookupMatches = await LookupAPIService.LookupAsync(source, target, term, ct);
-                return lookupMatches;
+                return await LookupAPIService.LookupAsync(source, target, term, ct);
             }
 
             public override string ToString()

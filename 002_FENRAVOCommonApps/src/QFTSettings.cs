@@ -8,9 +8,6 @@ namespace FENRAVO.Common.Apps
     /// </summary>
     public class QFTSettings
     {
-        /// <summary>
-        /// Not used by any member shown here.
-        /// </summary>
         private const int OneMinuteInMilliseconds = 60000;
 
         /// <summary>
@@ -52,14 +49,14 @@ namespace FENRAVO.Common.Apps
         /// <summary>
         /// Unit : milli-second
         /// </summary>
-        [DefaultValue(600000)]
-        public int TcpKeepAliveTimeInMillisecondes { get; set; } = 10 * 60 * 1000;
+        [DefaultValue(10 * OneMinuteInMilliseconds)]
+        public int TcpKeepAliveTimeInMillisecondes { get; set; } = 10 * OneMinuteInMilliseconds;
 
         /// <summary>
         /// Unit : milli-second
         /// </summary>
-        [DefaultValue(60000)]
-        public int TcpKeepAliveIntervalInMillisecondes { get; set; } = 60 * 1000;
+        [DefaultValue(OneMinuteInMilliseconds)]
+        public int TcpKeepAliveIntervalInMillisecondes { get; set; } = OneMinuteInMilliseconds;
 
         /// <summary>
         /// Used to decide the output file name in the mini-popup; This filename is still subject to the safe-naming rule introduced in Gen8.0
