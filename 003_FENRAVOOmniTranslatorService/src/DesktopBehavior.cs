@@ -100,9 +100,6 @@ namespace FENRAVO.OmniTranslator.Service
 
       private void LogOCRAvailability()
       {
-         string OCRFileName = string.Empty;
-         if (CurrentSettings?.OmniTranslator.OCR != null)
-            OCRFileName = OCRToolCompleteFileName;
          Logger.Information("OCRAvailability:{OCRAvailable} fileName:{OCRFileName} version:{OCRVersion}", OCRAvailable, OCRToolCompleteFileName, OCRVersion);
       }
    }

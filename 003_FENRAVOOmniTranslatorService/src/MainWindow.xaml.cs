@@ -137,15 +137,15 @@ namespace FENRAVO.OmniTranslator.Service
             // MaxHeight is used for the fit test, while the actual Height is used when placing the
             // window above the cursor.
             if (y + MaxHeight > System.Windows.Forms.Screen.FromPoint(new System.Drawing.Point(x, y)).WorkingArea.Height + System.Windows.Forms.Screen.FromPoint(new System.Drawing.Point(x, y)).WorkingArea.Y)
-                top = (int)((double)y - (System.Windows.Forms.Cursors.SizeAll.Size.Height / 2) - Height);
+                top = (int)(y - (System.Windows.Forms.Cursors.SizeAll.Size.Height / 2) - Height);
             else
                 top = y + System.Windows.Forms.Cursors.SizeAll.Size.Height / 2 + 25;
 
             int left;
             if ((x + MaxWidth + System.Windows.Forms.Cursors.SizeAll.Size.Width) > System.Windows.Forms.Screen.FromPoint(new System.Drawing.Point(x, y)).WorkingArea.Width + System.Windows.Forms.Screen.FromPoint(new System.Drawing.Point(x, y)).WorkingArea.X)
             {
-                var dif = (double)x + MaxWidth - (System.Windows.Forms.Screen.FromPoint(new System.Drawing.Point(x, y)).WorkingArea.Width + System.Windows.Forms.Screen.FromPoint(new System.Drawing.Point(x, y)).WorkingArea.X);
-                left = (int)((double)x - (System.Windows.Forms.Cursors.SizeAll.Size.Width / 2) - dif);
+                var dif = x + MaxWidth - (System.Windows.Forms.Screen.FromPoint(new System.Drawing.Point(x, y)).WorkingArea.Width + System.Windows.Forms.Screen.FromPoint(new System.Drawing.Point(x, y)).WorkingArea.X);
+                left = (int)(x - (System.Windows.Forms.Cursors.SizeAll.Size.Width / 2) - dif);
             }
             else
                 left = x + System.Windows.Forms.Cursors.SizeAll.Size.Width / 2;

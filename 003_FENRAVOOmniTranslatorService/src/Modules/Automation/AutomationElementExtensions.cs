@@ -98,7 +98,7 @@ namespace FENRAVO.OmniTranslator.Service.Modules.Automation
                         StringBuilder sb = new StringBuilder();
                         sb.Append("MSAA_");
                         sb.Append(element.CurrentProcessId);
-                        sb.Append((int)element.CurrentControlType);
+                        sb.Append(element.CurrentControlType);
                         sb.Append(element.CurrentBoundingRectangle.bottom);
                         sb.Append(element.CurrentBoundingRectangle.left);
                         sb.Append(element.CurrentBoundingRectangle.right);

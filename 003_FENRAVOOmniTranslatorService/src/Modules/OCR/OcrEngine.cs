@@ -110,12 +110,12 @@ namespace FENRAVO.OmniTranslator.Service.Modules.OCR
         /// </summary>
         private static IEnumerable<Point> GetPointsInRectangle(Rectangle bound, IEnumerable<Point> lastPoints)
         {
-            List<Point> inRectit = new List<Point>();
+            List<Point> pointsInRectangle = new List<Point>();
 
             // A zero-size bound yields no points rather than filtering against an empty area.
             if (bound.Width == 0 || bound.Height == 0)
             {
-                return inRectit.ToArray();
+                return pointsInRectangle.ToArray();
             }
 
             foreach (Point p in lastPoints)
@@ -128,10 +128,10 @@ namespace FENRAVO.OmniTranslator.Service.Modules.OCR
                     continue;
                 }
 
-                inRectit.Add(new Point(x, y));
+                pointsInRectangle.Add(new Point(x, y));
             }
 
-            return inRectit;
+            return pointsInRectangle;
         }
 
         /// <summary>
@@ -390,10 +390,10 @@ namespace FENRAVO.OmniTranslator.Service.Modules.OCR
             Logger.Debug("RecognizeTextAsync bound={@bound}, lastPoints:{@fileName}", bound, lastPoints);
             try
             {
-                string result = await Task.Run(async () =>
+                return await Task.Run(async () =>
                 {
-                    OcrRequest? requestRequest = CreateRequestAndSaveImage(ref bound, lastPoints, sourceLang, token);
-                    if (requestRequest is null)
+                    OcrRequest? request = CreateRequestAndSaveImage(ref bound, lastPoints, sourceLang, token);
+                    if (request is null)
                     {
                         return string.Empty;
                     }
@@ -402,7 +402,7 @@ namespace FENRAVO.OmniTranslator.Service.Modules.OCR
                     // by its timeout or by Clean.
                     token.ThrowIfCancellationRequested();
 
-                    await WriteRequest(requestRequest, token).ConfigureAwait(false);
+                    await WriteRequest(request, token).ConfigureAwait(false);
 
                     token.ThrowIfCancellationRequested();
 
@@ -412,7 +412,7 @@ namespace FENRAVO.OmniTranslator.Service.Modules.OCR
 
                     token.ThrowIfCancellationRequested();
 
-                    OcrResponse? response = await ReadOcrResponse(requestRequest, token).ConfigureAwait(false);
+                    OcrResponse? response = await ReadOcrResponse(request, token).ConfigureAwait(false);
 
                     if (drawVisualCue && !(response is null) && (!(response.TextBoudingBox is null)) && response.TextBoudingBox.Length > 0)
                     {
@@ -435,8 +435,6 @@ namespace FENRAVO.OmniTranslator.Service.Modules.OCR
                     return response != null ? response.Text : string.Empty;
 
                 }, token).ConfigureAwait(false);
-
-                return result;
             }
             catch (OperationCanceledException)
             {
@@ -453,12 +451,12 @@ namespace FENRAVO.OmniTranslator.Service.Modules.OCR
             return string.Empty;
         }
 
-        private async Task WriteRequest(OcrRequest requestRequest, CancellationToken token)
+        private async Task WriteRequest(OcrRequest request, CancellationToken token)
         {
             // An older request file kept in debug mode is overwritten, so the file holds one document.
             using (StreamWriter? file = new StreamWriter(mRequestFileName, false))
             {
-                string json = SimpleJson.SerializeObject(requestRequest);
+                string json = SimpleJson.SerializeObject(request);
                 await file.WriteAsync(mDebugMode ? JsonFormatter.BasicFormat(json) : json).ConfigureAwait(false);
             }
         }
@@ -519,31 +517,31 @@ namespace FENRAVO.OmniTranslator.Service.Modules.OCR
 
             token.ThrowIfCancellationRequested();
 
-            var requestRequest = new OcrRequest();
+            var request = new OcrRequest();
 
             // Uses boundingRect after GetOcrScreenshot may have changed it, so point offsets match
             // the saved image.
             IEnumerable<Point> points = GetPointsInRectangle(boundingRect, lastPoints);
 
-            requestRequest.Points = points.Select(p => new OcrPoint { X = p.X, Y = p.Y }).ToArray();
-            requestRequest.ImageFileName = mImageFileName;
-            requestRequest.ResponseFileName = mResponseFileName;
-            requestRequest.SourceLanguage = sourceLang;
-            return requestRequest;
+            request.Points = points.Select(p => new OcrPoint { X = p.X, Y = p.Y }).ToArray();
+            request.ImageFileName = mImageFileName;
+            request.ResponseFileName = mResponseFileName;
+            request.SourceLanguage = sourceLang;
+            return request;
         }
 
-        private static async Task<OcrResponse?> ReadOcrResponse(OcrRequest requestRequest, CancellationToken token)
+        private static async Task<OcrResponse?> ReadOcrResponse(OcrRequest request, CancellationToken token)
         {
             // A missing response file, for example after a timeout or a tool failure, means no
             // text rather than an error.
-            if (!File.Exists(requestRequest.ResponseFileName))
+            if (!File.Exists(request.ResponseFileName))
             {
-                Logger.Warning($"{nameof(RecognizeTextAsync)} Ocr response {{ResponseFileName}} doesn't exist", requestRequest.ResponseFileName);
+                Logger.Warning($"{nameof(RecognizeTextAsync)} Ocr response {{ResponseFileName}} doesn't exist", request.ResponseFileName);
                 return null!;
             }
 
             string jsonResponse;
-            using (StreamReader? file = new StreamReader(requestRequest.ResponseFileName))
+            using (StreamReader? file = new StreamReader(request.ResponseFileName))
             {
                 jsonResponse = await file.ReadToEndAsync().ConfigureAwait(false);
             }
