@@ -218,8 +218,6 @@ namespace FENRAVO.TranslationAPI.Controls.AnnonatedText
                     // chain are not picked up.
                     if (className == "fenravo_seg")
                         return;
-                    // GetAttribute must return a non-null class here; a span without that
-                    // attribute would make StartsWith throw, depending on what the helper returns.
                     if (className.StartsWith("fenravo_lemma"))
                         Lemma = value;
                     else if (className.StartsWith("fenravo_altmeaning"))
